@@ -178,7 +178,7 @@ namespace DatabaseManager
 
         private static string CleanInvalidXmlChars(string text)
         {
-            string re = @"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\u10000-\u10FFFF]";
+            string re = @"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\uD800-\uDFFF]";
             return Regex.Replace(text, re, "");
         }
     }

@@ -183,11 +183,11 @@ namespace PlaylistFixer8
                                                 select x;
                         if (filteredSongsList.Any()) //At least 1 was found... Pick the first which has the HIGHEST PlayCount
                         {
-                            if (playedCount < Convert.ToInt32(filteredSongsList.First().Infos.First().PlayCount) || String.IsNullOrWhiteSpace(filteredSongsList.First().Infos.First().PlayCount))
+                            if (playedCount < ParsePlayCount(filteredSongsList.First().Infos.First().PlayCount) || String.IsNullOrWhiteSpace(filteredSongsList.First().Infos.First().PlayCount))
                             {
                                 content[lineNumber] = filteredSongsList.First().FilePath;
                                 foundFromDb = true;
-                                playedCount = Convert.ToInt32(filteredSongsList.First().Infos.First().PlayCount);
+                                playedCount = ParsePlayCount(filteredSongsList.First().Infos.First().PlayCount);
                             }
                         }
                     }

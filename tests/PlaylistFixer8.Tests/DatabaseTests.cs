@@ -31,10 +31,10 @@ namespace PlaylistFixer8.Tests
         [Fact]
         public void ReadDatabaseCleansForbiddenCharactersAndThrowsForAMissingFile()
         {
-            string path = WriteTempFile("<VirtualDJ_Database><Song FilePath=\"C:/Bad\u0001Name.mp3\" /></VirtualDJ_Database>");
+            string path = WriteTempFile("<VirtualDJ_Database><Song FilePath=\"C:/Bad\u0001Name\U0001F525.mp3\" /></VirtualDJ_Database>");
             DatabaseReader reader = new DatabaseReader();
 
-            Assert.Equal("C:/BadName.mp3", reader.ReadDatabase(path).Song[0].FilePath);
+            Assert.Equal("C:/BadName\U0001F525.mp3", reader.ReadDatabase(path).Song[0].FilePath);
             Assert.Throws<FileNotFoundException>(() => reader.ReadDatabase(path + ".missing"));
         }
 

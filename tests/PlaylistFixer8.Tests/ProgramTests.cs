@@ -26,15 +26,16 @@ namespace PlaylistFixer8.Tests
                 "<VirtualDJ_Database Version=\"8\">" +
                 "<Song FilePath=\"D:/Low/Song.mp3\"><Infos PlayCount=\"2\" /></Song>" +
                 "<Song FilePath=\"E:/High/Song.mp3\"><Infos PlayCount=\"7\" /></Song>" +
+                "<Song FilePath=\"F:/Blank/Other.mp3\"><Infos PlayCount=\"\" /></Song>" +
                 "</VirtualDJ_Database>");
-            File.WriteAllLines(history, new[] { "C:/Music/old/Song.mp3" });
+            File.WriteAllLines(history, new[] { "C:/Music/old/Song.mp3", "C:/Music/old/Other.mp3" });
             File.WriteAllLines(playlist, new[] { "#EXTVDJ:<title>x/Song.mp3", "C:/Music/old/Song.mp3", "C:/Music/old/Unknown.mp3" });
             try
             {
                 string[] output = Run(home, work, out int exitCode);
 
                 Assert.Equal(0, exitCode);
-                Assert.Equal(new[] { "E:/High/Song.mp3" }, File.ReadAllLines(history));
+                Assert.Equal(new[] { "E:/High/Song.mp3", "F:/Blank/Other.mp3" }, File.ReadAllLines(history));
                 Assert.Equal(new[] { "#EXTVDJ:<title>x/Song.mp3", "E:/High/Song.mp3", "C:/Music/old/Unknown.mp3" }, File.ReadAllLines(playlist));
                 string log = Path.Combine(work, "PlaylistFixer8_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
                 Assert.Equal(new[] { "CAN'T FIND FILE: Unknown.mp3" }, File.ReadAllLines(log).Where(l => l.StartsWith("CAN'T")));
