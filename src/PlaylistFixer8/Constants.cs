@@ -9,7 +9,7 @@ namespace PlaylistFixer8
         public const string _COLLHISTORY = "Collecting history...";
         public const string _FIXHISTORY = "Fixing history...";
         public const string _DONE = "All done. Please see above for any errors";
-        public const string _ANYKEX = "Press any key to exit.";
+        public const string _ANYKEY = "Press any key to exit.";
         public const string _READDB = "Reading databases...";
         public const string _NOTFOUND = "CAN'T FIND FILE: ";
         public const string _LOG_CREATED = "A logfile was created at: ";

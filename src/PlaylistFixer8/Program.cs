@@ -56,17 +56,17 @@ namespace PlaylistFixer8
 
             Console.WriteLine("\r\n\r\n" + Constants._DONE);
 
-            Console.WriteLine("\r\n" + Constants._ANYKEX);
+            Console.WriteLine("\r\n" + Constants._ANYKEY);
             Console.Read();
         }
 
-        private static void WriteToLog(List<string> _filesNotFound)
+        private static void WriteToLog(List<string> filesNotFound_)
         {
             try
             {
                 using (TextWriter tw = new StreamWriter(_logFilePath, true))
                 {
-                    foreach (var item in _filesNotFound)
+                    foreach (var item in filesNotFound_)
                     {
                         tw.WriteLine(item);
                     }
@@ -94,7 +94,7 @@ namespace PlaylistFixer8
             _playlistFiles = new List<FileInfo>();
             _filesNotFound = new List<string>();
 
-            _logfile = $"PlaylistFixer8_" + DateTime.Now.ToString("yyyyMMdd") + Constants._EXT_LOG;
+            _logfile = "PlaylistFixer8_" + DateTime.Now.ToString("yyyyMMdd") + Constants._EXT_LOG;
             _logFilePath = Path.Combine(Directory.GetCurrentDirectory(), _logfile);
         }
 
@@ -218,9 +218,9 @@ namespace PlaylistFixer8
             LogLine(Constants._NOTFOUND + filename_);
         }
 
-        private static void LogLine(string filename_)
+        private static void LogLine(string line_)
         {
-            WriteToLog(filename_);
+            WriteToLog(line_);
         }
 
         private static void CollectHistory()
