@@ -17,7 +17,6 @@ namespace DatabaseManager
 
         public VirtualDJ_Database ReadDatabase(string pathToDatabase)
         {
-            ArrayList malformattedXmlFilePaths = new ArrayList();
             _databaseCollection = new Dictionary<string, VirtualDJ_Database>();
 
             XmlReaderSettings settings = new XmlReaderSettings();
@@ -39,8 +38,7 @@ namespace DatabaseManager
                 catch (Exception)
                 {
                     CreateTempDatabaseToRead(pathToDatabase);
-                    var dbKeyPair = _databaseCollection.First();
-                    return dbKeyPair.Value;
+                    return _databaseCollection.First().Value;
                 }
                 return database;
             }
@@ -88,11 +86,11 @@ namespace DatabaseManager
                     }
                 }
 
-                foreach (var mallDatabase in malformattedXmlFilePaths)
+                foreach (var malformattedXmlFilePath in malformattedXmlFilePaths)
                 {
                     try
                     {
-                        CreateTempDatabaseToRead((string)mallDatabase);
+                        CreateTempDatabaseToRead((string)malformattedXmlFilePath);
                     }
                     catch (Exception ex)
                     {
@@ -138,7 +136,7 @@ namespace DatabaseManager
             }
         }
 
-        private void CreateTempDatabaseToRead(string _currentDbToRead)
+        private void CreateTempDatabaseToRead(string currentDbToRead)
         {
             string tempFile = $"{Path.GetTempPath()}{Path.DirectorySeparatorChar}tempDatabase.xml";
             if (File.Exists(tempFile))
@@ -146,7 +144,7 @@ namespace DatabaseManager
                 File.Delete(tempFile);
             }
 
-            string databaseText = File.ReadAllText(_currentDbToRead);
+            string databaseText = File.ReadAllText(currentDbToRead);
             databaseText = CleanInvalidXmlChars(databaseText);
 
             File.WriteAllText(tempFile, databaseText);
@@ -158,9 +156,9 @@ namespace DatabaseManager
             using (XmlReader reader = XmlReader.Create(tempFile, settingsRead))
             {
                 VirtualDJ_Database database = (VirtualDJ_Database)serializerRead.Deserialize(reader);
-                if (!_databaseCollection.ContainsKey(_currentDbToRead))
+                if (!_databaseCollection.ContainsKey(currentDbToRead))
                 {
-                    _databaseCollection.Add(_currentDbToRead, database);
+                    _databaseCollection.Add(currentDbToRead, database);
                 }
             }
 
